@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -55,14 +56,21 @@ namespace EX1000CalibrationConverter
         {
             isSkipped = false;
             reader = new XmlTextReader(inputFileName);
-            // No resolver, so the reader never fetches a DTD or external entity referenced by the
-            // export file.
-            reader.XmlResolver = null;
+            try
+            {
+                // No resolver, so the reader never fetches a DTD or external entity referenced by the
+                // export file.
+                reader.XmlResolver = null;
           
-            readDeviceInfo(reader);
-            if (!isSkipped) readCalBus(reader);
+                readDeviceInfo(reader);
+                if (!isSkipped) readCalBus(reader);
 
-            readChannel(reader);
+                readChannel(reader);
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
         
         
@@ -92,13 +100,13 @@ namespace EX1000CalibrationConverter
                 
                 if (reader.Name == "range")
                 {
-                  range = Convert.ToDouble(reader.GetAttribute(0));
+                  range = Convert.ToDouble(reader.GetAttribute(0), CultureInfo.InvariantCulture);
                   continue;
                 }
                 
                 if (reader.Name == "freq")
                 {
-                  freq = Convert.ToDouble(reader.GetAttribute(0));
+                  freq = Convert.ToDouble(reader.GetAttribute(0), CultureInfo.InvariantCulture);
                   continue;
                 }
                     
@@ -111,14 +119,14 @@ namespace EX1000CalibrationConverter
                 if (reader.Name == "pos_gain")
                 {
                   reader.Read();
-                  pos_gain = Convert.ToDouble(reader.Value);
+                  pos_gain = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                   continue;
                 }
                 
                 if (reader.Name == "neg_gain")
                 {
                   reader.Read();
-                  neg_gain = Convert.ToDouble(reader.Value);
+                  neg_gain = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                   continue;
                 }
                   
@@ -127,7 +135,7 @@ namespace EX1000CalibrationConverter
                 if (reader.Name == "offset")
                 {
                   reader.Read();
-                  offset = Convert.ToDouble(reader.Value);
+                  offset = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                   
                   channelStruct tmp;
                   tmp.channel = channel;
@@ -224,14 +232,14 @@ namespace EX1000CalibrationConverter
         {
             // A gain within 1e-9 of 1 counts as uncalibrated and is shown as "N/A".
             if (gain <= 1.000000001 && gain >= 0.999999999) return "N/A";
-            else return gain.ToString();
+            else return gain.ToString(CultureInfo.InvariantCulture);
         }
         
         private string offsetToNA(double offset)
         {
             // An offset within 1e-9 of zero counts as uncalibrated and is shown as "N/A".
             if (offset <= 0.000000001 && offset >= -0.000000001) return "N/A";
-            else return offset.ToString();
+            else return offset.ToString(CultureInfo.InvariantCulture);
         }
         
         public void write()

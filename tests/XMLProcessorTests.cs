@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using EX1000CalibrationConverter;
 using Xunit;
 
@@ -19,7 +21,7 @@ public class XMLProcessorTests : IDisposable
         var xml = new StringBuilder(String.Format("<channel number=\"{0}\">", number));
         double[] volts = { 10, 1, 0.1, 0.01, 0.067 };
         for (int i = 0; i < 5; ++i)
-            xml.AppendFormat("<range value=\"{0}\"><freq value=\"1000\"/><otd value=\"off\"/><pos_gain>{1}</pos_gain>"
+            xml.AppendFormat(CultureInfo.InvariantCulture, "<range value=\"{0}\"><freq value=\"1000\"/><otd value=\"off\"/><pos_gain>{1}</pos_gain>"
                 + "<neg_gain>{2}</neg_gain><offset>{3}</offset></range>", volts[i], ranges[i][0], ranges[i][1], ranges[i][2]);
         return xml.Append("</channel>").ToString();
     }
@@ -76,6 +78,15 @@ public class XMLProcessorTests : IDisposable
     {
         string[] expected = { "Model:, DEV-8", "Serial#:, S42", "Firmware:, 3.1", "Calibration Type:, self", "" };
         Assert.Equal(expected.Concat(ChannelLines), Convert("self", ""));
+    }
+
+    [Fact]
+    public void CommaDecimalCultureReadsAndWritesDotDecimals()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Equal(ChannelLines, Convert("self", "").Skip(5)); }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
     }
 
     [Fact]
