@@ -38,13 +38,11 @@ namespace EX1000CalibrationConverter
         
         public void checkInput()
         {
-            bool condition = (inputFileName.Length != 0);
-            if (!condition) throw new Exception("Please choose a file");
+            if (inputFileName.Length == 0) throw new Exception("Please choose a file");
             
             // Only existence is checked here; a file that is not well-formed XML fails later in
             // read() and the reader's message is what the user sees.
-            condition = (File.Exists(inputFileName));
-            if (!condition) throw new Exception("The specified file does not exist");
+            if (!File.Exists(inputFileName)) throw new Exception("The specified file does not exist");
         }
         
         /// <summary>
@@ -165,8 +163,7 @@ namespace EX1000CalibrationConverter
                 
                 if (reader.NodeType == XmlNodeType.Text)
                 {
-                  string value = reader.Value;
-                  table[name] = value;
+                  table[name] = reader.Value;
                   
                   // Reading stops at "p_4_vref", so that element has to be the last bus value;
                   // without it this pass consumes the whole file and no channels are read.
