@@ -181,7 +181,7 @@ namespace EX1000CalibrationConverter
         {
             while (reader.Read())
             {
-                string type = reader.Name;
+                string element = reader.Name;
                 
                 int length = reader.AttributeCount;
                 
@@ -191,7 +191,7 @@ namespace EX1000CalibrationConverter
                     string value = reader.GetAttribute(i);
                     string key = reader.LocalName;
                     
-                    if (type == "dmm_device_info")
+                    if (element == "dmm_device_info")
                     {                        
                         // The reference meter's version, maker, model and serial get a "dmm "
                         // prefix so they don't overwrite the device's own keys.
@@ -206,7 +206,7 @@ namespace EX1000CalibrationConverter
                     if (key == "type" && value == "self") isSkipped = true;
                 }
                 
-                if (type == "dmm_cal_info" || isSkipped) return;
+                if (element == "dmm_cal_info" || isSkipped) return;
             }
         }
         
