@@ -289,14 +289,14 @@ namespace EX1000CalibrationConverter
             
             // Starts at "0" so that when the first row is channel "0", no blank line comes before
             // it.
-            string pre = "0";
-            writer.Write(pre + ",");   
+            string previousChannel = "0";
+            writer.Write(previousChannel + ",");   
             
             foreach (channelStruct tmp in list)
             {
                 // A new CSV row starts each time the channel changes. The ranges must come grouped
                 // by channel and in header order, because each one fills the next three columns.
-                if (tmp.channel != pre)
+                if (tmp.channel != previousChannel)
                 {
                   writer.WriteLine();
                   writer.Write(tmp.channel + ",");
@@ -304,7 +304,7 @@ namespace EX1000CalibrationConverter
                 
                 writer.Write(String.Format("{0},{1},{2},", gainToNA(tmp.pos_gain), gainToNA(tmp.neg_gain), offsetToNA(tmp.offset)));
                 
-                pre = tmp.channel;
+                previousChannel = tmp.channel;
             }
             
             writer.Flush();
